@@ -131,7 +131,7 @@ namespace InterSystems.Data.CacheClient {
 					}
 				}
 				if (char.IsAsciiDigit(Peek))
-					return BigInteger.Parse(Read(char.IsAsciiDigit, char.IsAsciiDigit), CultureInfo.InvariantCulture).ToString(CultureInfo.InvariantCulture);
+					return Number(Read(char.IsAsciiDigit, char.IsAsciiDigit)).ToString(CultureInfo.InvariantCulture);
 				if (Accept('(')) {
 					string value = Expression();
 					Expect(')');
