@@ -20,7 +20,7 @@ namespace InterSystems.Data.CacheClient {
 
 		// The value's leading whole number, else 0.
 		internal static BigInteger Number(object value) {
-			Match number = Regex.Match(Str(value), @"^[+-]?\d+");
+			Match number = Regex.Match(Str(value), @"^[+-]?[0-9]+");
 			return number.Success ? BigInteger.Parse(number.Value, CultureInfo.InvariantCulture) : BigInteger.Zero;
 		}
 

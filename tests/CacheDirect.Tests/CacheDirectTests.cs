@@ -28,6 +28,9 @@ namespace Tests {
 			Assert.Equal(0, direct.Execute("S VALUE=P0_P1"));
 			Assert.Equal("abcdef", direct.Value);
 			Assert.Equal((0L, ""), (direct.Error, direct.ErrorName));
+			direct.P0 = "\u0664\u0662"; // digits, but not ObjectScript's: no leading number
+			Assert.Equal(0, direct.Execute("S VALUE=P0+1"));
+			Assert.Equal("1", direct.Value);
 		}
 
 		[Fact]
@@ -101,6 +104,8 @@ namespace Tests {
 			CacheStatus refused = CacheDirect.ErrorIsValid(conn, "4.2");
 			Assert.False(refused.IsOK);
 			Assert.Contains("'4.2' is not a whole number", refused.Message);
+			Assert.False(CacheDirect.ErrorIsValid(conn, "42\n").IsOK);
+			Assert.False(CacheDirect.ErrorIsValid(conn, "\u0664\u0662").IsOK);
 		}
 
 		[Fact]
