@@ -18,9 +18,12 @@ namespace InterSystems.Data.CacheClient {
 			return value is bool flag ? (flag ? "1" : "0") : Convert.ToString(value, CultureInfo.InvariantCulture) ?? "";
 		}
 
+		// A whole number at the start of a text: ObjectScript reads ASCII digits only.
+		internal const string LeadingWholeNumber = @"^[+-]?[0-9]+";
+
 		// The value's leading whole number, else 0.
 		internal static BigInteger Number(object value) {
-			Match number = Regex.Match(Str(value), @"^[+-]?[0-9]+");
+			Match number = Regex.Match(Str(value), LeadingWholeNumber);
 			return number.Success ? BigInteger.Parse(number.Value, CultureInfo.InvariantCulture) : BigInteger.Zero;
 		}
 

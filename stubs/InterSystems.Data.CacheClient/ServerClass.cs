@@ -95,7 +95,7 @@ namespace InterSystems.Data.CacheClient {
 
 		internal static readonly Datatype Integer = new Datatype(ClientTypeId.tInt, 0L,
 			value => (long)ObjectScript.Number(value), value => ObjectScript.Str(value),
-			value => Regex.IsMatch(ObjectScript.Str(value), @"^[+-]?[0-9]+\z") ? null : "is not a whole number");
+			value => Regex.IsMatch(ObjectScript.Str(value), ObjectScript.LeadingWholeNumber + @"\z") ? null : "is not a whole number");
 
 		internal static readonly Datatype Boolean = new Datatype(ClientTypeId.tBool, false,
 			value => ObjectScript.Truth(value), value => ObjectScript.Str(value),
