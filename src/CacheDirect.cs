@@ -9,34 +9,34 @@ using PropertyInfo = InterSystems.Data.CacheClient.ObjBind.MetaInfo.PropertyInfo
 namespace User {
  public class CacheDirect : CacheObject {
  #region CacheDirect_Public_Fields
-	public const string ServerClassName = "User.CacheDirect"; // STRING_LITERAL_UCD
+	public const string ServerClassName = "User.CacheDirect";
 	public const long ClassCheckSum = 8258L;
 	private static Dictionary<string, int> CheckSumMethodDict = new Dictionary<string, int>(58); // method checksums
 	private static Dictionary<string, int> CheckSumQueryDict = new Dictionary<string, int>(0); // query checksums
-	private static List<PropertyInfo> PropertyInfoColn = new List<PropertyInfo>(17); // METAINFO_PROPERTY_TYPE
+	private static List<PropertyInfo> PropertyInfoColn = new List<PropertyInfo>(17);
  #endregion CacheDirect_Public_Fields
  #region CacheDirect_ConstructorAndDestructor
  #region CacheDirect_StaticConstructor
  static CacheDirect() {
 	// Register CCacheClient literal name with System.Type
 	CacheConnection.AddClientTypeDescr(ServerClassName, typeof(CacheDirect));
-	PropertyInfoColn.Add(new PropertyInfo("Code", ClientTypeId.tString, ClientObjTypeId.clientObjTypeIdNone, 22661L)); // PropertyInfo METAINFO_PROPERTY_INFO_TYPE
-	PropertyInfoColn.Add(new PropertyInfo("Error", ClientTypeId.tInt, ClientObjTypeId.clientObjTypeIdNone, 50506L)); // PropertyInfo METAINFO_PROPERTY_INFO_TYPE
-	PropertyInfoColn.Add(new PropertyInfo("ErrorName", ClientTypeId.tString, ClientObjTypeId.clientObjTypeIdNone, 39096L)); // PropertyInfo METAINFO_PROPERTY_INFO_TYPE
-	PropertyInfoColn.Add(new PropertyInfo("ExecFlag", ClientTypeId.tBool, ClientObjTypeId.clientObjTypeIdNone, 24603L)); // PropertyInfo METAINFO_PROPERTY_INFO_TYPE
-	PropertyInfoColn.Add(new PropertyInfo("P0", ClientTypeId.tString, ClientObjTypeId.clientObjTypeIdNone, 22661L)); // PropertyInfo METAINFO_PROPERTY_INFO_TYPE
-	PropertyInfoColn.Add(new PropertyInfo("P1", ClientTypeId.tString, ClientObjTypeId.clientObjTypeIdNone, 22661L)); // PropertyInfo METAINFO_PROPERTY_INFO_TYPE
-	PropertyInfoColn.Add(new PropertyInfo("P2", ClientTypeId.tString, ClientObjTypeId.clientObjTypeIdNone, 22661L)); // PropertyInfo METAINFO_PROPERTY_INFO_TYPE
-	PropertyInfoColn.Add(new PropertyInfo("P3", ClientTypeId.tString, ClientObjTypeId.clientObjTypeIdNone, 22661L)); // PropertyInfo METAINFO_PROPERTY_INFO_TYPE
-	PropertyInfoColn.Add(new PropertyInfo("P4", ClientTypeId.tString, ClientObjTypeId.clientObjTypeIdNone, 22661L)); // PropertyInfo METAINFO_PROPERTY_INFO_TYPE
-	PropertyInfoColn.Add(new PropertyInfo("P5", ClientTypeId.tString, ClientObjTypeId.clientObjTypeIdNone, 22661L)); // PropertyInfo METAINFO_PROPERTY_INFO_TYPE
-	PropertyInfoColn.Add(new PropertyInfo("P6", ClientTypeId.tString, ClientObjTypeId.clientObjTypeIdNone, 22661L)); // PropertyInfo METAINFO_PROPERTY_INFO_TYPE
-	PropertyInfoColn.Add(new PropertyInfo("P7", ClientTypeId.tString, ClientObjTypeId.clientObjTypeIdNone, 22661L)); // PropertyInfo METAINFO_PROPERTY_INFO_TYPE
-	PropertyInfoColn.Add(new PropertyInfo("P8", ClientTypeId.tString, ClientObjTypeId.clientObjTypeIdNone, 22661L)); // PropertyInfo METAINFO_PROPERTY_INFO_TYPE
-	PropertyInfoColn.Add(new PropertyInfo("P9", ClientTypeId.tString, ClientObjTypeId.clientObjTypeIdNone, 22661L)); // PropertyInfo METAINFO_PROPERTY_INFO_TYPE
-	PropertyInfoColn.Add(new PropertyInfo("PDELIM", ClientTypeId.tString, ClientObjTypeId.clientObjTypeIdNone, 22661L)); // PropertyInfo METAINFO_PROPERTY_INFO_TYPE
-	PropertyInfoColn.Add(new PropertyInfo("PLIST", ClientTypeId.tString, ClientObjTypeId.clientObjTypeIdNone, 22661L)); // PropertyInfo METAINFO_PROPERTY_INFO_TYPE
-	PropertyInfoColn.Add(new PropertyInfo("Value", ClientTypeId.tString, ClientObjTypeId.clientObjTypeIdNone, 22661L)); // PropertyInfo METAINFO_PROPERTY_INFO_TYPE
+	PropertyInfoColn.Add(new PropertyInfo("Code", ClientTypeId.tString, ClientObjTypeId.clientObjTypeIdNone, 22661L));
+	PropertyInfoColn.Add(new PropertyInfo("Error", ClientTypeId.tInt, ClientObjTypeId.clientObjTypeIdNone, 50506L));
+	PropertyInfoColn.Add(new PropertyInfo("ErrorName", ClientTypeId.tString, ClientObjTypeId.clientObjTypeIdNone, 39096L));
+	PropertyInfoColn.Add(new PropertyInfo("ExecFlag", ClientTypeId.tBool, ClientObjTypeId.clientObjTypeIdNone, 24603L));
+	PropertyInfoColn.Add(new PropertyInfo("P0", ClientTypeId.tString, ClientObjTypeId.clientObjTypeIdNone, 22661L));
+	PropertyInfoColn.Add(new PropertyInfo("P1", ClientTypeId.tString, ClientObjTypeId.clientObjTypeIdNone, 22661L));
+	PropertyInfoColn.Add(new PropertyInfo("P2", ClientTypeId.tString, ClientObjTypeId.clientObjTypeIdNone, 22661L));
+	PropertyInfoColn.Add(new PropertyInfo("P3", ClientTypeId.tString, ClientObjTypeId.clientObjTypeIdNone, 22661L));
+	PropertyInfoColn.Add(new PropertyInfo("P4", ClientTypeId.tString, ClientObjTypeId.clientObjTypeIdNone, 22661L));
+	PropertyInfoColn.Add(new PropertyInfo("P5", ClientTypeId.tString, ClientObjTypeId.clientObjTypeIdNone, 22661L));
+	PropertyInfoColn.Add(new PropertyInfo("P6", ClientTypeId.tString, ClientObjTypeId.clientObjTypeIdNone, 22661L));
+	PropertyInfoColn.Add(new PropertyInfo("P7", ClientTypeId.tString, ClientObjTypeId.clientObjTypeIdNone, 22661L));
+	PropertyInfoColn.Add(new PropertyInfo("P8", ClientTypeId.tString, ClientObjTypeId.clientObjTypeIdNone, 22661L));
+	PropertyInfoColn.Add(new PropertyInfo("P9", ClientTypeId.tString, ClientObjTypeId.clientObjTypeIdNone, 22661L));
+	PropertyInfoColn.Add(new PropertyInfo("PDELIM", ClientTypeId.tString, ClientObjTypeId.clientObjTypeIdNone, 22661L));
+	PropertyInfoColn.Add(new PropertyInfo("PLIST", ClientTypeId.tString, ClientObjTypeId.clientObjTypeIdNone, 22661L));
+	PropertyInfoColn.Add(new PropertyInfo("Value", ClientTypeId.tString, ClientObjTypeId.clientObjTypeIdNone, 22661L));
 	CheckSumMethodDict.Add("%ClassName", 37651);
 	CheckSumMethodDict.Add("%IsA", 55457);
 	CheckSumMethodDict.Add("CodeDisplayToLogical", 5545);
